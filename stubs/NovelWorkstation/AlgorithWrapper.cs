@@ -43,10 +43,10 @@ namespace AlgorithCSWrapper
 
     public static class AlgorithWrapper
     {
-        public const int FinishCode = 0;
-        public const int UnknownHandleCode = 1;
-        public const int InputFileErrorCode = 2;
-        public const int NoSlitCode = 3;
+        private const int FinishCode = 0;
+        private const int UnknownHandleCode = 1;
+        private const int InputFileErrorCode = 2;
+        private const int NoSlitCode = 3;
         private const string IntrinsicSpaceNonlinearity = "IntrinsicSpaceNonlinearity";
         /// <summary>
         /// 线模剖面条带的宽度(mm)
