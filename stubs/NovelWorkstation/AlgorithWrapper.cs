@@ -160,10 +160,8 @@ namespace AlgorithCSWrapper
         private static double[] Linearity(Func<int, int, ushort> pixel, int nAlongSize, int nAcrossSize,
                                           double fAlongPixel, double fAcrossPixel, double fAlongFov, double fAcrossFov)
         {
-            int nAlongStart = Math.Max(0, (int)Math.Round(nAlongSize / 2.0 - fAlongFov / 2 / fAlongPixel));
-            int nAlongEnd = Math.Min(nAlongSize, (int)Math.Round(nAlongSize / 2.0 + fAlongFov / 2 / fAlongPixel));
-            int nAcrossStart = Math.Max(0, (int)Math.Round(nAcrossSize / 2.0 - fAcrossFov / 2 / fAcrossPixel));
-            int nAcrossEnd = Math.Min(nAcrossSize, (int)Math.Round(nAcrossSize / 2.0 + fAcrossFov / 2 / fAcrossPixel));
+            (int nAlongStart, int nAlongEnd) = FieldRange(nAlongSize, fAlongPixel, fAlongFov);
+            (int nAcrossStart, int nAcrossEnd) = FieldRange(nAcrossSize, fAcrossPixel, fAcrossFov);
             int nStrip = Math.Max(1, (int)Math.Round(StripWidthMM / fAlongPixel));
             // 每条线模的峰位置(沿线模mm, 垂直线模mm)，逐条带跟踪
             List<List<double[]>> slits = new List<List<double[]>>();
@@ -206,6 +204,14 @@ namespace AlgorithCSWrapper
             return new double[] { fDifferential, fAbsolute };
         }
         /// <summary>
+        /// 视野在一个方向上的像素范围[起, 止)，以图像中心为中心
+        /// </summary>
+        private static (int, int) FieldRange(int nSize, double fPixel, double fFov)
+        {
+            double fHalfPixels = fFov / 2 / fPixel;
+            return (Math.Max(0, (int)Math.Round(nSize / 2.0 - fHalfPixels)), Math.Min(nSize, (int)Math.Round(nSize / 2.0 + fHalfPixels)));
+        }
+        /// <summary>
         /// 剖面中每个峰的位置(像素)：高于该峰半高部分的质心；不完整的边缘峰舍去
         /// </summary>
         private static List<double> FindPeaks(double[] profile)
@@ -222,8 +228,14 @@ namespace AlgorithCSWrapper
                 int nTop = nStart;
                 for (int t = nStart; t < j; ++t) if (profile[t] > profile[nTop]) nTop = t;
                 double fHalf = profile[nTop] / 2, fSum = 0, fMoment = 0;
-                for (int t = nTop; t >= 0 && profile[t] > fHalf; --t) { fSum += profile[t] - fHalf; fMoment += (profile[t] - fHalf) * t; }
-                for (int t = nTop + 1; t < profile.Length && profile[t] > fHalf; ++t) { fSum += profile[t] - fHalf; fMoment += (profile[t] - fHalf) * t; }
+                int nLeft = nTop, nRight = nTop;
+                while (nLeft > 0 && profile[nLeft - 1] > fHalf) --nLeft;
+                while (nRight + 1 < profile.Length && profile[nRight + 1] > fHalf) ++nRight;
+                for (int t = nLeft; t <= nRight; ++t)
+                {
+                    fSum += profile[t] - fHalf;
+                    fMoment += (profile[t] - fHalf) * t;
+                }
                 peaks.Add(fMoment / fSum);
             }
             return peaks;
