@@ -23,14 +23,15 @@ namespace NovelQCDISLExample
                 Console.Error.WriteLine("usage: NovelQCDISLExample WIDTH HEIGHT PIXEL_MM ISOTOPE DET1_X.raw DET1_Y.raw DET2_X.raw DET2_Y.raw");
                 return 2;
             }
-            // 工作站从程序目录运行：插件以..\Config\...找到它的数据文件
+            // 工作站从程序目录运行：插件以..\Config\...找到它的数据文件；图像路径仍按启动目录解析
+            string strStartDir = Environment.CurrentDirectory;
             Environment.CurrentDirectory = AppContext.BaseDirectory;
             INovelGeneralCreator creator = new DllMain().CreateGFCreator();
             NovelGeneralActivity.NovelGeneralActivity activity = (NovelGeneralActivity.NovelGeneralActivity)creator.CreateObject(creator.GFClassList[0]);
             if (activity.Init() != 0) return 1;
             for (int i = 4; i < 8; ++i)
             {
-                NovelInstance inst = ReadRawImage(args[i], ushort.Parse(args[0]), ushort.Parse(args[1]), double.Parse(args[2]), args[3]);
+                NovelInstance inst = ReadRawImage(Path.Combine(strStartDir, args[i]), ushort.Parse(args[0]), ushort.Parse(args[1]), double.Parse(args[2]), args[3]);
                 activity.Inputers.Add(new ActivityInputer { DataSource = { DataBody = inst } });
             }
             Window window = new Window { Title = activity.ActivityName, Content = activity.ActivityDisplayWidget, Width = 1400, Height = 900 };

@@ -1,5 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
 using NovelGeneralCreatorNS;
 using NovelGeneralFactoryNS;
 using NovelImageObjectNS;
@@ -43,6 +46,31 @@ namespace NovelQCDISL.Tests
             DISLProcessUnit processUnit = new DISLProcessUnit();
 
             Assert.False(processUnit.Calculate());
+            processUnit.Release();
+        }
+
+        [Fact]
+        public void RawDataFileHoldsEveryFrameOfTheDetector()
+        {
+            NovelInstance inst = new NovelInstance { Width = 4, Height = 4 };
+            inst.nMDetectorModule.listDetectorInfoSQ.Add(new DicomFileAPI.NMDetectorItem());
+            ushort[] pixels = Enumerable.Range(1, 32).Select(i => (ushort)i).ToArray();
+            inst.Frames.Add(new NovelFrame(1, pixels[..16]));
+            inst.Frames.Add(new NovelFrame(1, pixels[16..]));
+            DISLProcessUnit processUnit = new DISLProcessUnit();
+            processUnit.SetSpatialResolutionData(inst, inst, 1);
+            string strDataFile = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + "InputX.dat");
+
+            // Calculate() writes this file after the parameter files, whose error path names WPF's MessageBox
+            object bRes = typeof(DISLProcessUnit).GetMethod("SaveInputDataFile", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(processUnit, new object[] { strDataFile, inst, 0f });
+
+            Assert.True((bool)bRes);
+            byte[] bytes = File.ReadAllBytes(strDataFile);
+            ushort[] written = new ushort[bytes.Length / 2];
+            Buffer.BlockCopy(bytes, 0, written, 0, bytes.Length);
+            Assert.Equal(pixels, written);
+            File.Delete(strDataFile);
             processUnit.Release();
         }
     }

@@ -172,7 +172,12 @@ namespace NovelQCDetIntrinsicSpatialNonLinearityActivityNS
             }
             //将原始数据旋转
             ushort[] rotatedImageData = new ushort[framedatalen];
-            RotateFrameData(ref rotatedImageData, imagedata, widthImage, heightImage, fRotateAngle);
+            for (int i = 0; i < fframecount; ++i)
+            {
+                ushort[] rotatedFrame = new ushort[widthImage * heightImage];
+                RotateFrameData(ref rotatedFrame, imagedata[(i * widthImage * heightImage)..((i + 1) * widthImage * heightImage)], widthImage, heightImage, fRotateAngle);
+                rotatedFrame.CopyTo(rotatedImageData, i * widthImage * heightImage);
+            }
             if (!System.IO.File.Exists(strFilePath))
             {
                 using (System.IO.BinaryWriter writer = new System.IO.BinaryWriter(System.IO.File.Open(strFilePath, System.IO.FileMode.Create)))
