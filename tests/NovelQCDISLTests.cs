@@ -32,7 +32,7 @@ namespace NovelQCDISL.Tests
             NovelInstance instY = new NovelInstance { RadionuclideName = "Tc-99m", AcquisitionDateTime = dtAcquisition.AddMinutes(5) };
             DISLProcessUnit processUnit = new DISLProcessUnit();
 
-            processUnit.SetSpatialResolutionData(instX, instY, 2);
+            processUnit.SetSpatialNonLinearityData(instX, instY, 2);
 
             Assert.Equal(2, processUnit.DislResults.nDetectorSn);
             Assert.Equal("Tc-99m", processUnit.DislResults.strIsotope);
@@ -58,7 +58,7 @@ namespace NovelQCDISL.Tests
             inst.Frames.Add(new NovelFrame(1, pixels[..16]));
             inst.Frames.Add(new NovelFrame(1, pixels[16..]));
             DISLProcessUnit processUnit = new DISLProcessUnit();
-            processUnit.SetSpatialResolutionData(inst, inst, 1);
+            processUnit.SetSpatialNonLinearityData(inst, inst, 1);
             string strDataFile = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + "InputX.dat");
 
             // Calculate() writes this file after the parameter files, whose error path names WPF's MessageBox

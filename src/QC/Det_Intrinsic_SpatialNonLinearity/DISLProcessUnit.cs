@@ -41,15 +41,15 @@ namespace NovelQCDetIntrinsicSpatialNonLinearityActivityNS
             bool bRes = AlgorithWrapper.UnloadAlgorith(m_Algorithm);
             m_Algorithm = IntPtr.Zero;
         }
-        public void SetSpatialResolutionData(NovelImageObjectNS.NovelInstance instInputX, NovelImageObjectNS.NovelInstance instInputY, int nDetNum)
+        public void SetSpatialNonLinearityData(NovelImageObjectNS.NovelInstance instInputX, NovelImageObjectNS.NovelInstance instInputY, int nDetNum)
         {
             m_instInputX = instInputX;
             m_instInputY = instInputY;
             m_nDetNum = nDetNum;
             m_dislResults.nDetectorSn = m_nDetNum;
-            string strIsotoper = "";
-            float ftemp = ShareLibraryWPF.DcmFun.GetIsotopHalfLifeToS(instInputX, ref strIsotoper);
-            m_dislResults.strIsotope = strIsotoper;
+            string strIsotope = "";
+            float ftemp = ShareLibraryWPF.DcmFun.GetIsotopHalfLifeToS(instInputX, ref strIsotope);
+            m_dislResults.strIsotope = strIsotope;
             m_dislResults.dtQC = Utils2020.utils.getAcquisitionDateTime(instInputX);
         }
         public bool Calculate()
@@ -71,16 +71,16 @@ namespace NovelQCDetIntrinsicSpatialNonLinearityActivityNS
             string strCFOVParFilePath = strParFilePath;
             int nFinished = AlgorithWrapper.Calculate(m_Algorithm, strCFOVParFilePath, "", 0);
             if (nFinished != st_AlgorithType.nFinshCode) return false;
-            int outputCout = 2;
+            int outputCount = 2;
             IntPtr outputptr = IntPtr.Zero;
-            float[] array = new float[outputCout];
-            int nsize = Marshal.SizeOf(array[0]) * outputCout;
+            float[] array = new float[outputCount];
+            int nsize = Marshal.SizeOf(array[0]) * outputCount;
             int nsizeout = 0;
             AlgorithWrapper.GetOutput(m_Algorithm, ref outputptr, ref nsizeout);
             bool bRes = false;
             if (nsizeout == nsize)
             {
-                Marshal.Copy(outputptr, array, 0, outputCout);
+                Marshal.Copy(outputptr, array, 0, outputCount);
                 m_dislResults.fCFOVDLci = array[0];
                 m_dislResults.fCFOVALcis = array[1];
                 bRes = true;
@@ -92,16 +92,16 @@ namespace NovelQCDetIntrinsicSpatialNonLinearityActivityNS
             string strCFOVParFilePath = strParFilePath;
             int nFinished = AlgorithWrapper.Calculate(m_Algorithm, strCFOVParFilePath, "", 0);
             if (nFinished != st_AlgorithType.nFinshCode) return false;
-            int outputCout = 2;
+            int outputCount = 2;
             IntPtr outputptr = IntPtr.Zero;
-            float[] array = new float[outputCout];
-            int nsize = Marshal.SizeOf(array[0]) * outputCout;
+            float[] array = new float[outputCount];
+            int nsize = Marshal.SizeOf(array[0]) * outputCount;
             int nsizeout = 0;
             AlgorithWrapper.GetOutput(m_Algorithm, ref outputptr, ref nsizeout);
             bool bRes = false;
             if (nsizeout == nsize)
             {
-                Marshal.Copy(outputptr, array, 0, outputCout);
+                Marshal.Copy(outputptr, array, 0, outputCount);
                 m_dislResults.fUFOVDLci = array[0];
                 m_dislResults.fUFOVALcis = array[1];
                 bRes = true;
@@ -154,14 +154,14 @@ namespace NovelQCDetIntrinsicSpatialNonLinearityActivityNS
             }
             UInt16 widthImage = inst.Width;
             UInt16 heightImage = inst.Height;
-            long fframecount = inst.GetFrameCount() / nMDetectorItems.Count;
-            int framedatalen = Convert.ToInt32(widthImage * heightImage * fframecount);
+            long nFrameCount = inst.GetFrameCount() / nMDetectorItems.Count;
+            int framedatalen = Convert.ToInt32(widthImage * heightImage * nFrameCount);
             // 需要分析帧
             List<NovelFrame> liframes = inst.GetFrame_NM(-1, nDet, -1, -1, -1, -1, -1, -1, -1);
             //如果没有用于分析的帧，直接结束
             if (liframes == null || liframes.Count == 0) return false;
             ushort[] imagedata = new ushort[framedatalen];
-            for (int i = 0; i < fframecount; ++i)
+            for (int i = 0; i < nFrameCount; ++i)
             {
                 ushort[] newframe = liframes[i].GetPixelData<ushort>();
                 if (newframe == null) return false;
@@ -172,7 +172,7 @@ namespace NovelQCDetIntrinsicSpatialNonLinearityActivityNS
             }
             //将原始数据旋转
             ushort[] rotatedImageData = new ushort[framedatalen];
-            for (int i = 0; i < fframecount; ++i)
+            for (int i = 0; i < nFrameCount; ++i)
             {
                 ushort[] rotatedFrame = new ushort[widthImage * heightImage];
                 RotateFrameData(ref rotatedFrame, imagedata[(i * widthImage * heightImage)..((i + 1) * widthImage * heightImage)], widthImage, heightImage, fRotateAngle);

@@ -38,8 +38,8 @@ namespace NovelQCDetIntrinsicSpatialNonLinearityActivityNS
             if (CurrentProcessUnit == null) return;
             NovelImageViewController imageView = QCYImagePanel.ImageViewController as NovelImageViewController;
             if (imageView == null) return;
-            float fStrand = Convert.ToSingle(e.NewValue);
-            imageView.Rotate(fStrand);
+            float fAngle = Convert.ToSingle(e.NewValue);
+            imageView.Rotate(fAngle);
             CurrentProcessUnit.UpdateRotateY(Convert.ToSingle(e.NewValue));
             RestartProcess();
         }
@@ -48,9 +48,9 @@ namespace NovelQCDetIntrinsicSpatialNonLinearityActivityNS
             if (CurrentProcessUnit == null) return;
             NovelImageViewController imageView = QCXImagePanel.ImageViewController as NovelImageViewController;
             if (imageView == null) return;
-            float fStrand = Convert.ToSingle(e.NewValue);
-            imageView.Rotate(fStrand);
-            CurrentProcessUnit.UpdateRotateX(fStrand);
+            float fAngle = Convert.ToSingle(e.NewValue);
+            imageView.Rotate(fAngle);
+            CurrentProcessUnit.UpdateRotateX(fAngle);
             RestartProcess();
         }
         private void RestartProcess()

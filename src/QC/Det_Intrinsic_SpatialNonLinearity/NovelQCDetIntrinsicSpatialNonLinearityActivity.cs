@@ -73,8 +73,8 @@ namespace NovelQCDetIntrinsicSpatialNonLinearityActivityNS
                                 m_listOriImageInst.Add(instImage);
                             }
                         }
-                        m_dislFirstDetProcessUnit.SetSpatialResolutionData(m_listOriImageInst[0], m_listOriImageInst[1], 1);
-                        m_dislSecondDetProcessUnit.SetSpatialResolutionData(m_listOriImageInst[2], m_listOriImageInst[3], 2);
+                        m_dislFirstDetProcessUnit.SetSpatialNonLinearityData(m_listOriImageInst[0], m_listOriImageInst[1], 1);
+                        m_dislSecondDetProcessUnit.SetSpatialNonLinearityData(m_listOriImageInst[2], m_listOriImageInst[3], 2);
                         OnCustomPanelCommand(ActivityCommandDefine.UpdateImage, null);
                     }
                     break;
