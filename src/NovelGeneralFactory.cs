@@ -15,8 +15,7 @@ namespace NovelGeneralFactoryNS
         /// <returns>对象</returns>
         public INovelGeneralCreator CreateGFCreator()
         {
-            NovelGFCreator gfc = new NovelGFCreator();
-            return gfc;
+            return new NovelGFCreator();
         }
     }
 }

@@ -38,7 +38,7 @@ namespace NovelQCDetIntrinsicSpatialNonLinearityActivityNS
         }
         public void Release()
         {
-            bool bRes = AlgorithWrapper.UnloadAlgorith(m_Algorithm);
+            AlgorithWrapper.UnloadAlgorith(m_Algorithm);
             m_Algorithm = IntPtr.Zero;
         }
         public void SetSpatialNonLinearityData(NovelImageObjectNS.NovelInstance instInputX, NovelImageObjectNS.NovelInstance instInputY, int nDetNum)
@@ -48,7 +48,7 @@ namespace NovelQCDetIntrinsicSpatialNonLinearityActivityNS
             m_nDetNum = nDetNum;
             m_dislResults.nDetectorSn = m_nDetNum;
             string strIsotope = "";
-            float ftemp = ShareLibraryWPF.DcmFun.GetIsotopHalfLifeToS(instInputX, ref strIsotope);
+            ShareLibraryWPF.DcmFun.GetIsotopHalfLifeToS(instInputX, ref strIsotope);
             m_dislResults.strIsotope = strIsotope;
             m_dislResults.dtQC = Utils2020.utils.getAcquisitionDateTime(instInputX);
         }
@@ -68,8 +68,7 @@ namespace NovelQCDetIntrinsicSpatialNonLinearityActivityNS
         }
         private bool CalculateCFOV(string strParFilePath)
         {
-            string strCFOVParFilePath = strParFilePath;
-            int nFinished = AlgorithWrapper.Calculate(m_Algorithm, strCFOVParFilePath, "", 0);
+            int nFinished = AlgorithWrapper.Calculate(m_Algorithm, strParFilePath, "", 0);
             if (nFinished != st_AlgorithType.nFinshCode) return false;
             int outputCount = 2;
             IntPtr outputptr = IntPtr.Zero;
@@ -89,8 +88,7 @@ namespace NovelQCDetIntrinsicSpatialNonLinearityActivityNS
         }
         private bool CalculateUFOV(string strParFilePath)
         {
-            string strCFOVParFilePath = strParFilePath;
-            int nFinished = AlgorithWrapper.Calculate(m_Algorithm, strCFOVParFilePath, "", 0);
+            int nFinished = AlgorithWrapper.Calculate(m_Algorithm, strParFilePath, "", 0);
             if (nFinished != st_AlgorithType.nFinshCode) return false;
             int outputCount = 2;
             IntPtr outputptr = IntPtr.Zero;
@@ -130,10 +128,8 @@ namespace NovelQCDetIntrinsicSpatialNonLinearityActivityNS
             strUFOVParFilePath = filepath + timeStr + "UFOV.par";
             strCFOVParFilePath = filepath + timeStr + "CFOV.par";
             DISLParam_InputFile.SaveDisl_InputFile(strCFOVParFilePath, param);
-            DISLParam tempParam = new DISLParam();
-            tempParam = param;
-            tempParam.nOutputSelection = 1;
-            DISLParam_InputFile.SaveDisl_InputFile(strUFOVParFilePath, tempParam);
+            param.nOutputSelection = 1;
+            DISLParam_InputFile.SaveDisl_InputFile(strUFOVParFilePath, param);
             return true;
         }
         /// <summary>
@@ -205,8 +201,8 @@ namespace NovelQCDetIntrinsicSpatialNonLinearityActivityNS
                 return false;
             }
             double[] dmatrix = new double[9];
-            double sin = Math.Sin(System.Convert.ToDouble(fAngle * (Math.PI / 180.0)));
-            double cos = Math.Cos(System.Convert.ToDouble(fAngle * (Math.PI / 180.0)));
+            double sin = Math.Sin(fAngle * (Math.PI / 180.0));
+            double cos = Math.Cos(fAngle * (Math.PI / 180.0));
             dmatrix[0] = cos;
             dmatrix[1] = -sin;
             dmatrix[2] = 0.0f;
@@ -220,12 +216,10 @@ namespace NovelQCDetIntrinsicSpatialNonLinearityActivityNS
             byte[] bOriByte = new byte[nHeight * nWidth * 2];
             Buffer.BlockCopy(OriImageData, 0, bOriByte, 0, bOriByte.Length);
             Marshal.Copy(bOriByte, 0, ptrsrcimage, nHeight * nWidth * 2);
-            byte[] tByte = new byte[nHeight * nWidth * 2];
-            Marshal.Copy(ptrsrcimage, tByte, 0, nHeight * nWidth * 2);
             IntPtr ptrdstimage = Marshal.AllocHGlobal(nHeight * nWidth * 2);
             IntPtr ptrMatrix = Marshal.AllocHGlobal(9 * 8);
             Marshal.Copy(dmatrix, 0, ptrMatrix, 9);
-            bool tem = ImageTransform(ptrsrcimage, nWidth, nHeight, 2,
+            ImageTransform(ptrsrcimage, nWidth, nHeight, 2,
                 ptrdstimage, nWidth, nHeight, ptrMatrix);
             byte[] destbyte = new byte[nHeight * nWidth * 2];
             Marshal.Copy(ptrdstimage, destbyte, 0, nHeight * nWidth * 2);

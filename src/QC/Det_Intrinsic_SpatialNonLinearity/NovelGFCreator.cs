@@ -21,8 +21,7 @@ namespace NovelQCDetIntrinsicSpatialNonLinearityActivityNS
             {
                 case "NovelQCDetIntrinsicSpatialNonLinearityActivity":
                     {
-                        NovelGeneralActivity.NovelGeneralActivity act = new NovelQCDetIntrinsicSpatialNonLinearityActivity();
-                        obj = act;
+                        obj = new NovelQCDetIntrinsicSpatialNonLinearityActivity();
                     }
                     break;
             }

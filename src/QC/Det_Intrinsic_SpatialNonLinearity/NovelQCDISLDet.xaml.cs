@@ -40,7 +40,7 @@ namespace NovelQCDetIntrinsicSpatialNonLinearityActivityNS
             if (imageView == null) return;
             float fAngle = Convert.ToSingle(e.NewValue);
             imageView.Rotate(fAngle);
-            CurrentProcessUnit.UpdateRotateY(Convert.ToSingle(e.NewValue));
+            CurrentProcessUnit.UpdateRotateY(fAngle);
             RestartProcess();
         }
         private void onRotateXChanged(object sender, RoutedPropertyChangedEventArgs<object> e)

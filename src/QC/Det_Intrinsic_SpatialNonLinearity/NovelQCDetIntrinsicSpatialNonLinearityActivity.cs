@@ -59,7 +59,6 @@ namespace NovelQCDetIntrinsicSpatialNonLinearityActivityNS
         /// <returns>0-成功；其他-失败</returns>
         protected override int DataProcessingStep()
         {
-            int nRes;
             switch (_currentProcessingStepIndex)
             {
                 case 0:
@@ -95,8 +94,7 @@ namespace NovelQCDetIntrinsicSpatialNonLinearityActivityNS
                     }
                     break;
             }
-            nRes = base.DataProcessingStep();
-            return nRes;
+            return base.DataProcessingStep();
         }
         /// <summary>
         /// 自定义交互界面命令
